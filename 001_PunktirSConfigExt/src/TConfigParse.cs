@@ -36,7 +36,7 @@ namespace PunktirSConfigExt
                     // equal to "1". If globalValues has fewer than six children, indexing throws
                     // and the whole import ends as an invalid file.
                     lipLoopPrimary = lLMConfigList.Count > 0 && 
-                                     lLMConfigList[0].Name == "LMConfig" &&
+                                     lLMConfigList[0].Name == "lmConfig" &&
                                      lLMConfigList[0].Element("globalValues") != null &&
                                      lLMConfigList[0].Element("globalValues").Elements().ToList()[5] != null &&
                                      lLMConfigList[0].Element("globalValues").Elements().ToList()[5].Name == "int" &&
@@ -44,7 +44,7 @@ namespace PunktirSConfigExt
                     // This is the same test on the second lmConfig. Only the first two line
                     // configs are ever checked for ring mode.
                     lipLoopSecondary = lLMConfigList.Count > 1 &&
-                        lLMConfigList[1].Name == "LMConfig" &&
+                        lLMConfigList[1].Name == "lmConfig" &&
                         lLMConfigList[1].Element("globalValues") != null &&
                         lLMConfigList[1].Element("globalValues").Elements().ToList()[5] != null &&
                         lLMConfigList[1].Element("globalValues").Elements().ToList()[5].Name == "int" &&
