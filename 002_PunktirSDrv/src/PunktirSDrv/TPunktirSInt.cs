@@ -130,6 +130,7 @@ namespace PunktirSDrv
         {
             DriverName = TParameters.DriverName;
             RibbonName = TParameters.RibbonName;
+            FProtDrv = new TPunktirSProtDrv(this);
         }
 
         public override void DestroyDone()
@@ -151,6 +152,7 @@ namespace PunktirSDrv
                 {
                     FProtDrv.Wait();
                     FProtDrv.ClearAll();
+                    TParameters.ConvertDBToNewFormat((OwnerClass.Core as IBCore).DeviceManager, Port);
                     var LDriverDevice = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
                     if (LDriverDevice != null)
                     {
@@ -357,8 +359,8 @@ namespace PunktirSDrv
             if (ABSubDevice != null)
             {
                 if(AMsgID == 3 || AMsgID == 4 || AMsgID == 6)
-                    ((((ABSubDevice as IBSubDeviceExtendedState).PersistentState) as
-                        TelnoLio.Bastion.IKDv2.IBSpecificParams).WriteBool("IsArmed", (AMsgID == 6 || AMsgID == 3)));
+                    (((ABSubDevice as IBSubDeviceExtendedState).PersistentState) as
+                        TelnoLio.Bastion.IKDv2.IBSpecificParams).WriteBool("IsArmed", (AMsgID == 6 || AMsgID == 3));
 
                 // A perimeter event with a distance also records a new perimeter state holding the
                 // core distance, and attaches that state to the message.
