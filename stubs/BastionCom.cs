@@ -7,8 +7,7 @@ namespace Jaldevan.Bastion.Com
 {
     public enum TControlSource
     {
-        Operator,
-        Script
+        Operator
     }
 
     public interface IBDriverInfo

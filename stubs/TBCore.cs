@@ -56,7 +56,6 @@ namespace Stubs
     public class TBState : IBState
     {
         public int State;
-        public DateTime Time;
         public TBParams Params;
 
         public override string ToString() => $"состояние {State}, distance {Params?.ReadStr("distance", "")}";
@@ -131,7 +130,7 @@ namespace Stubs
 
         public IBState AddStateWithParams(int AState, DateTime ATime, object AParams)
         {
-            var lState = new TBState { State = AState, Time = ATime, Params = (TBParams)AParams };
+            var lState = new TBState { State = AState, Params = (TBParams)AParams };
             lock (States)
                 States.Add(lState);
             return lState;
