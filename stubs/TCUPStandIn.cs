@@ -46,8 +46,10 @@ namespace Stubs
                     using (var lClient = FListener.AcceptTcpClient())
                         Answer(lClient.GetStream());
             }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception)
+            {
+                // Stopped by Dispose
+            }
         }
 
         private void Answer(NetworkStream AStream)

@@ -190,7 +190,7 @@ namespace PunktirS.Tests
                 lRig.Drv.Restore();
                 TWait.Until(() => File.Exists(lLogFile) && File.ReadAllText(lLogFile).Contains("Ответ: ERR неверный ключ CUPKey"), "the log");
                 Assert.Contains("Запрос: X;L;P;127.0.0.15", File.ReadAllText(lLogFile));
-                Assert.Contains("S 100 33", lRig.Events.Since(0));
+                lRig.Events.WaitFor(0, "S 100 33");
                 Assert.DoesNotContain("S 100 1", lRig.Events.Since(0));
             }
         }
