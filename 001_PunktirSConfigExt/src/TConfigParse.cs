@@ -177,8 +177,8 @@ namespace PunktirSConfigExt
                     var lLIPInputContentList = lRootElement.Element("lmInputs").Elements("pins").ToList();
                     for (var i = 0; i < lLIPInputContentList.Count; i ++)
                     {
-                        // lModuleAddr stays 0 when "address" is not an integer.
-                        int.TryParse(lLIPInputContentList[i].Attribute("address").Value, out int lModuleAddr);
+                        // lModuleAddr stays 0 when "address" is absent or not an integer.
+                        int.TryParse(lLIPInputContentList[i].Attribute("address")?.Value, out int lModuleAddr);
                         if (lLIPInputContentList[i].Attribute("address") != null && int.Parse(lLIPInputContentList[i].Attribute("address").Value) != 0)
                         {
                             // In linear topology every input with a nonzero module address is
