@@ -184,12 +184,18 @@ namespace PunktirS.Tests
         public void WriteLogKeepsExchangeAndWrongKeyIsRefused()
         {
             var lLogFile = Path.Combine(AppContext.BaseDirectory, "PunktirS (127.0.0.15).log");
-            File.Delete(lLogFile);
+            Func<int, string> lRotated = n => Path.Combine(AppContext.BaseDirectory, $"PunktirS (127.0.0.15)_{n:00000000}.log");
+            File.Delete(lRotated(3));
+            // An oversized log beside a rotated one whose predecessor is gone: rotation takes the next free name
+            File.WriteAllBytes(lLogFile, new byte[20 * 1048576 + 1]);
+            File.WriteAllText(lRotated(2), "");
             using (var lRig = new TRig("127.0.0.15", true, "X", true))
             {
                 lRig.Drv.Restore();
                 TWait.Until(() => File.Exists(lLogFile) && File.ReadAllText(lLogFile).Contains("Ответ: ERR неверный ключ CUPKey"), "the log");
                 Assert.Contains("Запрос: X;L;P;127.0.0.15", File.ReadAllText(lLogFile));
+                Assert.True(new FileInfo(lLogFile).Length < 1048576, "the log rotated");
+                Assert.Equal(20 * 1048576 + 1, new FileInfo(lRotated(3)).Length);
                 lRig.Events.WaitFor(0, "S 100 33");
                 Assert.DoesNotContain("S 100 1", lRig.Events.Since(0));
             }

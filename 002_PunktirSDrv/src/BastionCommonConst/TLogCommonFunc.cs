@@ -16,9 +16,9 @@ namespace BastionCommonConst
         public static string LogFileWriteError = "Ошибка записи log-файла";
 
         /// <summary>
-        /// Rotation renames the log to "&lt;name&gt;_&lt;count&gt;" using the number of matching
-        /// files found in the whole directory tree, for example app_00000003.log. The next write
-        /// then starts a fresh file.
+        /// Rotation renames the log to "&lt;name&gt;_&lt;count&gt;", counting up from the number of
+        /// matching files found in the whole directory tree to the first name not taken, for
+        /// example app_00000003.log. The next write then starts a fresh file.
         /// </summary>
         public static void CheckLogSize(string AFilename)
         {
@@ -38,8 +38,13 @@ namespace BastionCommonConst
                         {
                             var files = Directory.GetFiles(dirname,
                                 Path.GetFileNameWithoutExtension(AFilename) + "*", SearchOption.AllDirectories);
-                            File.Move(AFilename,
-                                $"{Path.GetDirectoryName(AFilename)}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}{$"_{files.Length:00000000}"}{Path.GetExtension(AFilename)}");
+                            var lNumber = files.Length;
+                            string lNewName;
+                            while (File.Exists(lNewName =
+                                $"{Path.GetDirectoryName(AFilename)}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}{$"_{lNumber++:00000000}"}{Path.GetExtension(AFilename)}"))
+                            {
+                            }
+                            File.Move(AFilename, lNewName);
                         }
                     }
                 }
