@@ -40,10 +40,9 @@ namespace BastionCommonConst
                                 Path.GetFileNameWithoutExtension(AFilename) + "*", SearchOption.AllDirectories);
                             var lNumber = files.Length;
                             string lNewName;
-                            while (File.Exists(lNewName =
-                                $"{Path.GetDirectoryName(AFilename)}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}{$"_{lNumber++:00000000}"}{Path.GetExtension(AFilename)}"))
-                            {
-                            }
+                            do
+                                lNewName = $"{Path.GetDirectoryName(AFilename)}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}{$"_{lNumber++:00000000}"}{Path.GetExtension(AFilename)}";
+                            while (File.Exists(lNewName));
                             File.Move(AFilename, lNewName);
                         }
                     }
