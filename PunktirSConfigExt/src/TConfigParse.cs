@@ -97,7 +97,7 @@ namespace PunktirSConfigExt
                                     // its own block of 500. For example, j = 32 in the second
                                     // config (i = 1) gives 1 * 500 + 3 = 503.
                                     var lAddr = j / 16 + 1;
-                                    var lItem = new TPunktirSConfig((int)TDevTypeConst.AlarmInput, i * 500 + lAddr, TNamesConst.Sensor, 0, -1);
+                                    var lItem = new TPunktirSConfig(TDevTypeConst.AlarmInput, i * 500 + lAddr, TNamesConst.Sensor, 0, -1);
                                     // A parse failure or a short trailing record stops filling
                                     // parameters part-way, but the sensor is still added with
                                     // whatever was set.
@@ -164,7 +164,7 @@ namespace PunktirSConfigExt
                                 lName = lInputItemContentList[i].Attribute("description").Value;
                             else
                                 lName = TNamesConst.Input + " " + (i + 1);
-                            var lItem = new TPunktirSConfig((int)TDevTypeConst.Zone, lAddr, lName, i + 1, -1);
+                            var lItem = new TPunktirSConfig(TDevTypeConst.Zone, lAddr, lName, i + 1, -1);
                             lInputItemList.Add(lItem);
                         }
                         if (ACancel.IsCancellationRequested)
@@ -194,7 +194,7 @@ namespace PunktirSConfigExt
                                     lName = TNamesConst.InputLIP + " " + (i + 1);
                                 // A missing "pin" attribute throws, and the import reports an
                                 // invalid file.
-                                var lItem = new TPunktirSConfig((int)TDevTypeConst.ZoneLIP, lAddr, lName, lModuleAddr, 
+                                var lItem = new TPunktirSConfig(TDevTypeConst.ZoneLIP, lAddr, lName, lModuleAddr, 
                                     int.Parse(lLIPInputContentList[i].Attribute("pin").Value));
                                 zoneLIPItemList.Add(lItem);
                             }
@@ -210,7 +210,7 @@ namespace PunktirSConfigExt
                                         lName = lLIPInputContentList[i].Attribute("description").Value;
                                     else
                                         lName = TNamesConst.InputLIP + " " + (i + 1);
-                                    var lItem = new TPunktirSConfig((int)TDevTypeConst.ZoneLIP, lAddr, lName, lModuleAddr,
+                                    var lItem = new TPunktirSConfig(TDevTypeConst.ZoneLIP, lAddr, lName, lModuleAddr,
                                         int.Parse(lLIPInputContentList[i].Attribute("pin").Value));
                                     zoneLIPItemList.Add(lItem);
                                 }
@@ -264,7 +264,7 @@ namespace PunktirSConfigExt
                                 lName = lOutputItemContentList[i].Attribute("description").Value;
                             else
                                 lName = TNamesConst.Output + " " + (i + 1);
-                            var lItem = new TPunktirSConfig((int)TDevTypeConst.Out, lAddr, lName, i+1, -1);
+                            var lItem = new TPunktirSConfig(TDevTypeConst.Out, lAddr, lName, i+1, -1);
                             outputItemList.Add(lItem);
                         }
                         if (ACancel.IsCancellationRequested)
@@ -405,7 +405,7 @@ namespace PunktirSConfigExt
                                 // LIP group.
                                 lRootNode.AddFirst(
                                     new XElement("Params",
-                                        new XElement("Param", new XAttribute("ID", "LIPChangeAddrList"), lStr))
+                                        new XElement("Param", new XAttribute("ID", TParamConst.LIPChangeAddrList), lStr))
                                 );
                             }
                         }
