@@ -40,7 +40,7 @@ namespace PunktirSDrv
                                 {
                                     {
                                         if (OwnerClass is IPunktirSClass punktir)
-                                            return punktir.PunktirSConfig.Show(OwnerClass.Core as IBCore, TParameters.DriverID);
+                                            return punktir.PunktirSConfig.Show(OwnerClass.Core, TParameters.DriverID);
                                         else
                                             return false;
                                     }
@@ -58,7 +58,7 @@ namespace PunktirSDrv
                         else
                         {
                             if (OwnerClass is IPunktirSClass punktir)
-                                punktir.PunktirSConfig.Show(OwnerClass.Core as IBCore, TParameters.DriverID);
+                                punktir.PunktirSConfig.Show(OwnerClass.Core, TParameters.DriverID);
                             return true;
                         }
                     }

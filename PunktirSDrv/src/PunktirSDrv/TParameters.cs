@@ -69,7 +69,7 @@ namespace PunktirSDrv
             for (int i = 0; i < ADevice.Count; i++)
             {
                 IBSpecificParams sparams = ((IBSubDevice)ADevice[i]).SpecificParams as IBSpecificParams;
-                IBSpecificParamsList params_list = (((IBSubDevice)ADevice[i]).SpecificParams as IBSpecificParams).Nodes("Params");
+                IBSpecificParamsList params_list = sparams.Nodes("Params");
 
                 // Walks the nodes backwards. Each node is reset after its value is copied. Unknown
                 // names are reset without being copied.

@@ -48,7 +48,7 @@ namespace PunktirSDrv
                                     {
                                         if (OwnerClass is IPunktirSClass punktir)
                                             return
-                                                punktir.PunktirSConfig.Show(OwnerClass.Core as IBCore,
+                                                punktir.PunktirSConfig.Show(OwnerClass.Core,
                                                     TParameters.DriverID);
                                         else
                                             return false;
@@ -69,7 +69,7 @@ namespace PunktirSDrv
                             // Cores without a lock manager open the dialog with no lock, and the
                             // result is reported as true whatever the dialog returns.
                             if (OwnerClass is IPunktirSClass punktir)
-                                punktir.PunktirSConfig.Show(OwnerClass.Core as IBCore, TParameters.DriverID);
+                                punktir.PunktirSConfig.Show(OwnerClass.Core, TParameters.DriverID);
                             return true;
                         }
                     }
@@ -86,7 +86,7 @@ namespace PunktirSDrv
             {
                 // The command goes to the controller that owns the sub-device. Unknown SDNs are
                 // dropped silently.
-                var ABSubDevice = (OwnerClass.Core as IBCore).DeviceManager.GetSubDeviceBySdn(ADevice);
+                var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevice);
                 if (ABSubDevice != null)
                     FProtDrv.Command(GetCUPSDN(ABSubDevice), ADevice, ADevType, AActionCode, DateTime.Now);
             }
@@ -152,8 +152,8 @@ namespace PunktirSDrv
                 {
                     FProtDrv.Wait();
                     FProtDrv.ClearAll();
-                    TParameters.ConvertDBToNewFormat((OwnerClass.Core as IBCore).DeviceManager, Port);
-                    var LDriverDevice = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
+                    TParameters.ConvertDBToNewFormat(OwnerClass.Core.DeviceManager, Port);
+                    var LDriverDevice = OwnerClass.Core.DeviceManager.GetDriverDevice(Port);
                     if (LDriverDevice != null)
                     {
                         // Type 5 children of the driver device are the controllers. The same type
@@ -162,7 +162,7 @@ namespace PunktirSDrv
                         if (LCPList == null) return;
                         for (var icp = 0; icp < LCPList.Count; icp++)
                         {
-                            var cp = LCPList[icp] as IBSubDevice;
+                            var cp = LCPList[icp];
                             var config = cp.SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams;
                             // A setting that fails to parse keeps the default value of its type,
                             // false or 0, not the string default passed to ReadStr. For
@@ -184,14 +184,14 @@ namespace PunktirSDrv
                             // controllers and all perimeters are skipped, not just this group.
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, (lip[ilip] as IBSubDevice).DevType,
-                                    (lip[ilip] as IBSubDevice).SDN, (lip[ilip] as IBSubDevice).Address, true, -1);
+                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
+                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
 
                             lip = GetChildDeviceList(cp, 12, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, (lip[ilip] as IBSubDevice).DevType,
-                                    (lip[ilip] as IBSubDevice).SDN, (lip[ilip] as IBSubDevice).Address, true, -1);
+                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
+                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
 
                             //Формирование словаря список адресов второй линии
                             var LIPChangeAddrList = new List<Tuple<int, int>>();
@@ -233,17 +233,17 @@ namespace PunktirSDrv
                             lip = GetChildDeviceList(cp, 32, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, (lip[ilip] as IBSubDevice).DevType,
-                                    (lip[ilip] as IBSubDevice).SDN, (lip[ilip] as IBSubDevice).Address,
-                                    (((lip[ilip] as IBSubDevice) as IBSubDeviceExtendedState).PersistentState as
+                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
+                                    lip[ilip].SDN, lip[ilip].Address,
+                                    ((lip[ilip] as IBSubDeviceExtendedState).PersistentState as
                                         TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadBool(
-                                        "IsArmed", true), GetLIPSecondLineAddr(LIPChangeAddrList, (lip[ilip] as IBSubDevice).Address));
+                                        "IsArmed", true), GetLIPSecondLineAddr(LIPChangeAddrList, lip[ilip].Address));
 
                             lip = GetChildDeviceList(cp, 10, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, (lip[ilip] as IBSubDevice).DevType,
-                                    (lip[ilip] as IBSubDevice).SDN, (lip[ilip] as IBSubDevice).Address, true, -1);
+                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
+                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
                         }
 
                         // Type 13 devices are perimeters. Their state is cleared, and their type
@@ -252,7 +252,7 @@ namespace PunktirSDrv
                         if (fs == null) return;
                         for (var ifs = 0; ifs < fs.Count; ifs++)
                         {
-                            var cp = fs[ifs] as IBSubDevice;
+                            var cp = fs[ifs];
                             (cp as IBSubDeviceExtendedState).ClearState();
                             var groups = cp.GetGroupChilds(10) as TelnoLio.Bastion.IKDv2.IBUnknownList;
                             var lSortedChilds = new SortedList();
@@ -321,17 +321,17 @@ namespace PunktirSDrv
         public override void UpdateLicenseLimit(uint AEntitiesListId)
         {
             LicenseEntitiesListID = AEntitiesListId;
-            var licenceManager = (OwnerClass.Core as IBCore).LicenseManager;
+            var licenceManager = OwnerClass.Core.LicenseManager;
             if (licenceManager != null)
             {
                 licenceManager.ClearEntitiesList(LicenseEntitiesListID);
-                var driverDevice = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
+                var driverDevice = OwnerClass.Core.DeviceManager.GetDriverDevice(Port);
                 if (driverDevice != null)
                 {
                     var CPs = GetChildDeviceList(driverDevice, 5, 2);
                     if (CPs != null)
                         for (var i = 0; i < CPs.Count; i++)
-                            licenceManager.AddEntitiyToList(LicenseEntitiesListID, (uint) (CPs[i] as IBSubDevice).SDN);
+                            licenceManager.AddEntitiyToList(LicenseEntitiesListID, (uint) CPs[i].SDN);
 
                     licenceManager.GetLicense(LicenseEntitiesListID);
                 }
@@ -355,7 +355,7 @@ namespace PunktirSDrv
         public void OnEvent(int ADevSDN, int AMsgID, DateTime ADateTime, double ADistance = -1.0D,
             double ACoreDistance = -1.0D, int APerimeterState = -1)
         {
-            var ABSubDevice = (OwnerClass.Core as IBCore).DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
             if (ABSubDevice != null)
             {
                 if(AMsgID == 3 || AMsgID == 4 || AMsgID == 6)
@@ -380,7 +380,7 @@ namespace PunktirSDrv
 
         public void OnState(int ADevSDN, int AState)
         {
-            var ABSubDevice = (OwnerClass.Core as IBCore).DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
             // Negative states are treated as "no state" and are not applied.
             if (ABSubDevice != null && AState >= 0)
                 ABSubDevice.State = AState;
@@ -388,7 +388,7 @@ namespace PunktirSDrv
 
         public void ClearPerimeterState(int ADevSDN)
         {
-            var ABSubDevice = (OwnerClass.Core as IBCore).DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
             if (ABSubDevice != null)
                 (ABSubDevice as IBSubDeviceExtendedState).ClearState();
         }
@@ -396,7 +396,7 @@ namespace PunktirSDrv
         private void SendMessageOnCore(int ASDN, int AMsgID, DateTime ADateTime, double ADistance = -1.0D,
             IBState PerimeterState = null)
         {
-            var msgRecord = (OwnerClass.Core as IBCore).EventManager.CreateMessage(ASDN, AMsgID);
+            var msgRecord = OwnerClass.Core.EventManager.CreateMessage(ASDN, AMsgID);
             msgRecord.Time = ADateTime;
             if (PerimeterState != null)
                 msgRecord.State = PerimeterState;
@@ -408,7 +408,7 @@ namespace PunktirSDrv
                 msgRecord.ExtDouble = ADistance;
             }
 
-            (OwnerClass.Core as IBCore).EventManager.ProcessMessage(msgRecord);
+            OwnerClass.Core.EventManager.ProcessMessage(msgRecord);
         }
 
         #endregion
