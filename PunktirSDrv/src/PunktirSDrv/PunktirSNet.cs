@@ -28,7 +28,7 @@ namespace PunktirSDrv
         {
             if (AActionCode == TParameters.cmdConfig)
             {
-                if (ADevType == 0)
+                if (ADevType == BastionCommonConst.TBastionDevTypes.tpDriverDevice)
                 {
                     try
                     {
@@ -65,7 +65,7 @@ namespace PunktirSDrv
                     catch (Exception e)
                     {
                         BastionCommonConst.TLogCommonFunc.ErrorMes(
-                            $"Не найдена библиотека DriverConfig.dll. Попробуйте переустановить драйвер.: {e.Message}");
+                            $"{TMessageConst.NoConfig}: {e.Message}");
                     }
                 }
             }

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using TelnoLio.Addons.NDebug.Common;
 using TelnoLio.Bastion.IKDv2;
 using Jaldevan.Bastion.Com;
+using BastionCommonConst;
 
 namespace PunktirSDrv
 {
@@ -100,7 +101,7 @@ namespace PunktirSDrv
                         case "Тип":
                             {
                                 //OPU
-                                if (((IBSubDevice)ADevice[i]).DevType == 10)
+                                if (((IBSubDevice)ADevice[i]).DevType == TBastionDevTypes.tpOut)
                                     sparams.WriteStr("OutputType", value);
                                 else
                                     sparams.WriteStr("SensorType", value);
@@ -115,7 +116,7 @@ namespace PunktirSDrv
                         case "CP2": { sparams.WriteStr("CP2", value); break; }
                         case "CP3": { sparams.WriteStr("CP3", value); break; }
                         case "CP4": { sparams.WriteStr("CP4", value); break; }
-                        case "IndexInGroup": { sparams.WriteStr("IndexInGroup", value); break; }
+                        case "IndexInGroup": { sparams.WriteStr(TDrvCommonConst.IndexInGroup, value); break; }
                     }
 
                     params_list[j].Reset();

@@ -32,7 +32,7 @@ namespace PunktirSDrv
         {
             if (AActionCode == TParameters.cmdConfig)
             {
-                if (ADevType == 0)
+                if (ADevType == TBastionDevTypes.tpDriverDevice)
                 {
                     try
                     {
@@ -78,7 +78,7 @@ namespace PunktirSDrv
                         // Any exception raised while opening the dialog is reported as a missing
                         // configuration library, whatever its real cause.
                         TLogCommonFunc.ErrorMes(
-                            $"Не найдена библиотека DriverConfig.dll. Попробуйте переустановить драйвер.: {e.Message}");
+                            $"{TMessageConst.NoConfig}: {e.Message}");
                     }
                 }
             }
@@ -104,7 +104,7 @@ namespace PunktirSDrv
             if (ABSubDevice != null)
             {
                 var parent = ABSubDevice.ParentDevice;
-                if (parent != null && parent.DevType != 5)
+                if (parent != null && parent.DevType != TBastionDevTypes.tpCU)
                     parent = parent.ParentDevice;
                 if (parent != null)
                     return parent.SDN;
@@ -158,7 +158,7 @@ namespace PunktirSDrv
                     {
                         // Type 5 children of the driver device are the controllers. The same type
                         // is used for licensing.
-                        var LCPList = GetChildDeviceList(LDriverDevice, 5, 2);
+                        var LCPList = GetChildDeviceList(LDriverDevice, TBastionDevTypes.tpCU, 2);
                         if (LCPList == null) return;
                         for (var icp = 0; icp < LCPList.Count; icp++)
                         {
@@ -179,7 +179,7 @@ namespace PunktirSDrv
                                 config.ReadStr("IPAddress", ""), bss, config.ReadStr("IPAddressBSS", ""),
                                 writeLog, config.ReadStr("CUPKey", ""), circle, slaveCup, queryTimeout, showWarnings);
 
-                            var lip = GetChildDeviceList(cp, 6, 2);
+                            var lip = GetChildDeviceList(cp, TBastionDevTypes.tpAlarmInput, 2);
                             // A null child list returns from the whole Reload, so later
                             // controllers and all perimeters are skipped, not just this group.
                             if (lip == null) return;
@@ -187,7 +187,7 @@ namespace PunktirSDrv
                                 FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
                                     lip[ilip].SDN, lip[ilip].Address, true, -1);
 
-                            lip = GetChildDeviceList(cp, 12, 2);
+                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpZone, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
                                 FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
@@ -204,7 +204,7 @@ namespace PunktirSDrv
                                 for (var i = 0; i < ChildList.Count; i++)
                                 {
                                     var childItem = ChildList[i] as IBSubDevice;
-                                    if (childItem.DevType == 43 && childItem.Address == 2)
+                                    if (childItem.DevType == TBastionDevTypes.tpGroup && childItem.Address == 2)
                                     {
                                         var addrlist = (childItem.SpecificParams as 
                                                 TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadStr(
@@ -223,14 +223,14 @@ namespace PunktirSDrv
                             {
                                 // A malformed pair ends parsing. Pairs already added are kept and
                                 // the rebuild continues.
-                                TLogCommonFunc.WarningMes("Неверное определение адреса МВ-С для второй линии.: " + e.Message);
+                                TLogCommonFunc.WarningMes(TMessageConst.LIPError + ": " + e.Message);
                             }
 
 
                             // Type 32 elements take their armed flag from persistent state,
                             // defaulting to armed, and their second-line address from the map
                             // built above. All other types are added as armed with -1.
-                            lip = GetChildDeviceList(cp, 32, 2);
+                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpAddressDevice, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
                                 FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
@@ -239,7 +239,7 @@ namespace PunktirSDrv
                                         TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadBool(
                                         "IsArmed", true), GetLIPSecondLineAddr(LIPChangeAddrList, lip[ilip].Address));
 
-                            lip = GetChildDeviceList(cp, 10, 2);
+                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpOut, 2);
                             if (lip == null) return;
                             for (var ilip = 0; ilip < lip.Count; ilip++)
                                 FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
@@ -248,13 +248,13 @@ namespace PunktirSDrv
 
                         // Type 13 devices are perimeters. Their state is cleared, and their type
                         // 10 group members are added in IndexInGroup order with 1-based positions.
-                        var fs = GetChildDeviceList(LDriverDevice, 13, 2);
+                        var fs = GetChildDeviceList(LDriverDevice, TBastionDevTypes.tpPart, 2);
                         if (fs == null) return;
                         for (var ifs = 0; ifs < fs.Count; ifs++)
                         {
                             var cp = fs[ifs];
                             (cp as IBSubDeviceExtendedState).ClearState();
-                            var groups = cp.GetGroupChilds(10) as TelnoLio.Bastion.IKDv2.IBUnknownList;
+                            var groups = cp.GetGroupChilds((int)TGroupType.Perimeter) as TelnoLio.Bastion.IKDv2.IBUnknownList;
                             var lSortedChilds = new SortedList();
                             for (var j = 0; j < groups.Count; j++)
                             {
@@ -262,7 +262,7 @@ namespace PunktirSDrv
                                 // throws on a non-number. Either one aborts the rest of the
                                 // Reload.
                                 lSortedChilds.Add(int.Parse(((groups[j] as IBSubDevice).SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadStr(
-                                            "IndexInGroup", "0")), groups[j]);
+                                            TDrvCommonConst.IndexInGroup, "0")), groups[j]);
                             }
 
                             for (var j = 0; j < lSortedChilds.Count; j++)
@@ -282,7 +282,7 @@ namespace PunktirSDrv
                 catch (Exception e)
                 {
                     TLogCommonFunc.ErrorMes(
-                        $"Критическая ошибка драйвера. Попробуйте заново настроить конфигурацию.: {e.Message}");
+                        $"{TMessageConst.CritError}: {e.Message}");
                 }
             }
         }
@@ -328,7 +328,7 @@ namespace PunktirSDrv
                 var driverDevice = OwnerClass.Core.DeviceManager.GetDriverDevice(Port);
                 if (driverDevice != null)
                 {
-                    var CPs = GetChildDeviceList(driverDevice, 5, 2);
+                    var CPs = GetChildDeviceList(driverDevice, TParameters.LicensedDevType, 2);
                     if (CPs != null)
                         for (var i = 0; i < CPs.Count; i++)
                             licenceManager.AddEntitiyToList(LicenseEntitiesListID, (uint) CPs[i].SDN);
@@ -364,7 +364,7 @@ namespace PunktirSDrv
 
                 // A perimeter event with a distance also records a new perimeter state holding the
                 // core distance, and attaches that state to the message.
-                if (ABSubDevice.DevType == 13 && AMsgID >= 0 && ADistance > -1.0D)
+                if (ABSubDevice.DevType == TBastionDevTypes.tpPart && AMsgID >= 0 && ADistance > -1.0D)
                 {
                     var state = (ABSubDevice as IBSubDeviceExtendedState).GetParamsForState() as
                         TelnoLio.Bastion.IKDv2.IBSpecificParams;
