@@ -32,9 +32,9 @@ namespace PunktirSProt
 		/// </summary>
 		public void NewEvent(int ADevSDN, int AMsgID, DateTime ADateTime)
 		{
-			// Any message id not listed below keeps State at 1 and is still passed on with its
+			// Any message id not listed below keeps State at Normal and is still passed on with its
 			// original id.
-			int State = 1;
+			int State = (int)TState.Normal;
 			switch (AMsgID)
 			{
 				case 3:
