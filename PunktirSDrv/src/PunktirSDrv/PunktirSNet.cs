@@ -24,7 +24,7 @@ namespace PunktirSDrv
         /// rules as the local driver, and every other action returns false.
         /// </summary>
         public override bool ControlDevice(int ADevice, int ADevType, int AActionCode, string AUserName,
-            TControlSource AAsource, string AParamValue)
+            TControlSource ASource, string AParamValue)
         {
             if (AActionCode == TParameters.cmdConfig)
             {

@@ -86,9 +86,9 @@ namespace PunktirSDrv
             {
                 // The command goes to the controller that owns the sub-device. Unknown SDNs are
                 // dropped silently.
-                var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevice);
-                if (ABSubDevice != null)
-                    FProtDrv.Command(GetCUPSDN(ABSubDevice), ADevice, ADevType, AActionCode, DateTime.Now);
+                var LSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevice);
+                if (LSubDevice != null)
+                    FProtDrv.Command(GetCUPSDN(LSubDevice), ADevice, ADevType, AActionCode, DateTime.Now);
             }
 
             return false;
@@ -179,19 +179,19 @@ namespace PunktirSDrv
                                 config.ReadStr("IPAddress", ""), bss, config.ReadStr("IPAddressBSS", ""),
                                 writeLog, config.ReadStr("CUPKey", ""), circle, slaveCup, queryTimeout, showWarnings);
 
-                            var lip = GetChildDeviceList(cp, TBastionDevTypes.tpAlarmInput, 2);
+                            var elements = GetChildDeviceList(cp, TBastionDevTypes.tpAlarmInput, 2);
                             // A null child list returns from the whole Reload, so later
                             // controllers and all perimeters are skipped, not just this group.
-                            if (lip == null) return;
-                            for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
-                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
+                            if (elements == null) return;
+                            for (var ielement = 0; ielement < elements.Count; ielement++)
+                                FProtDrv.AddElement(cp.SDN, elements[ielement].DevType,
+                                    elements[ielement].SDN, elements[ielement].Address, true, -1);
 
-                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpZone, 2);
-                            if (lip == null) return;
-                            for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
-                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
+                            elements = GetChildDeviceList(cp, TBastionDevTypes.tpZone, 2);
+                            if (elements == null) return;
+                            for (var ielement = 0; ielement < elements.Count; ielement++)
+                                FProtDrv.AddElement(cp.SDN, elements[ielement].DevType,
+                                    elements[ielement].SDN, elements[ielement].Address, true, -1);
 
                             //Формирование словаря список адресов второй линии
                             var LIPChangeAddrList = new List<Tuple<int, int>>();
@@ -212,9 +212,9 @@ namespace PunktirSDrv
                                         // An empty setting stops the search. Other type 43
                                         // children are never looked at.
                                         if (addrlist == "") break;
-                                        foreach (var tmp in addrlist.Split(';').Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList())
-                                            LIPChangeAddrList.Add(new Tuple<int, int>(Int32.Parse(tmp.Split('=')[0]),
-                                                Int32.Parse(tmp.Split('=')[1])));
+                                        foreach (var pair in addrlist.Split(';').Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList())
+                                            LIPChangeAddrList.Add(new Tuple<int, int>(Int32.Parse(pair.Split('=')[0]),
+                                                Int32.Parse(pair.Split('=')[1])));
                                         break;
                                     }
                                 }
@@ -230,51 +230,51 @@ namespace PunktirSDrv
                             // Type 32 elements take their armed flag from persistent state,
                             // defaulting to armed, and their second-line address from the map
                             // built above. All other types are added as armed with -1.
-                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpAddressDevice, 2);
-                            if (lip == null) return;
-                            for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
-                                    lip[ilip].SDN, lip[ilip].Address,
-                                    ((lip[ilip] as IBSubDeviceExtendedState).PersistentState as
+                            elements = GetChildDeviceList(cp, TBastionDevTypes.tpAddressDevice, 2);
+                            if (elements == null) return;
+                            for (var ielement = 0; ielement < elements.Count; ielement++)
+                                FProtDrv.AddElement(cp.SDN, elements[ielement].DevType,
+                                    elements[ielement].SDN, elements[ielement].Address,
+                                    ((elements[ielement] as IBSubDeviceExtendedState).PersistentState as
                                         TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadBool(
-                                        "IsArmed", true), GetLIPSecondLineAddr(LIPChangeAddrList, lip[ilip].Address));
+                                        "IsArmed", true), GetLIPSecondLineAddr(LIPChangeAddrList, elements[ielement].Address));
 
-                            lip = GetChildDeviceList(cp, TBastionDevTypes.tpOut, 2);
-                            if (lip == null) return;
-                            for (var ilip = 0; ilip < lip.Count; ilip++)
-                                FProtDrv.AddElement(cp.SDN, lip[ilip].DevType,
-                                    lip[ilip].SDN, lip[ilip].Address, true, -1);
+                            elements = GetChildDeviceList(cp, TBastionDevTypes.tpOut, 2);
+                            if (elements == null) return;
+                            for (var ielement = 0; ielement < elements.Count; ielement++)
+                                FProtDrv.AddElement(cp.SDN, elements[ielement].DevType,
+                                    elements[ielement].SDN, elements[ielement].Address, true, -1);
                         }
 
                         // Type 13 devices are perimeters. Their state is cleared, and their type
                         // 10 group members are added in IndexInGroup order with 1-based positions.
-                        var fs = GetChildDeviceList(LDriverDevice, TBastionDevTypes.tpPart, 2);
-                        if (fs == null) return;
-                        for (var ifs = 0; ifs < fs.Count; ifs++)
+                        var perimeters = GetChildDeviceList(LDriverDevice, TBastionDevTypes.tpPart, 2);
+                        if (perimeters == null) return;
+                        for (var iperimeter = 0; iperimeter < perimeters.Count; iperimeter++)
                         {
-                            var cp = fs[ifs];
-                            (cp as IBSubDeviceExtendedState).ClearState();
-                            var groups = cp.GetGroupChilds((int)TGroupType.Perimeter) as TelnoLio.Bastion.IKDv2.IBUnknownList;
+                            var perimeter = perimeters[iperimeter];
+                            (perimeter as IBSubDeviceExtendedState).ClearState();
+                            var members = perimeter.GetGroupChilds((int)TGroupType.Perimeter) as TelnoLio.Bastion.IKDv2.IBUnknownList;
                             var lSortedChilds = new SortedList();
-                            for (var j = 0; j < groups.Count; j++)
+                            for (var j = 0; j < members.Count; j++)
                             {
                                 // SortedList throws on a duplicate IndexInGroup, and int.Parse
                                 // throws on a non-number. Either one aborts the rest of the
                                 // Reload.
-                                lSortedChilds.Add(int.Parse(((groups[j] as IBSubDevice).SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadStr(
-                                            TDrvCommonConst.IndexInGroup, "0")), groups[j]);
+                                lSortedChilds.Add(int.Parse(((members[j] as IBSubDevice).SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadStr(
+                                            TDrvCommonConst.IndexInGroup, "0")), members[j]);
                             }
 
                             for (var j = 0; j < lSortedChilds.Count; j++)
                             {
-                                var testLenStr = (lSortedChilds.GetByIndex(j) as IBSubDevice).SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams;
+                                var memberParams = (lSortedChilds.GetByIndex(j) as IBSubDevice).SpecificParams as TelnoLio.Bastion.IKDv2.IBSpecificParams;
                                 // Distance is parsed with the current culture. A value that fails
                                 // to parse becomes 0.
-                                float.TryParse(testLenStr.ReadStr("Distance",
+                                float.TryParse(memberParams.ReadStr("Distance",
                                     "0"), out var pDistance);
-                                FProtDrv.AddElementToPerimeter(cp.SDN,
+                                FProtDrv.AddElementToPerimeter(perimeter.SDN,
                                     (lSortedChilds.GetByIndex(j) as IBSubDevice).SDN,
-                                    j + 1, (((cp as IBSubDeviceExtendedState).PersistentState as TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadBool("IsArmed", true)), pDistance);
+                                    j + 1, (((perimeter as IBSubDeviceExtendedState).PersistentState as TelnoLio.Bastion.IKDv2.IBSpecificParams).ReadBool("IsArmed", true)), pDistance);
                             }
                         }
                     }
@@ -355,21 +355,21 @@ namespace PunktirSDrv
         public void OnEvent(int ADevSDN, int AMsgID, DateTime ADateTime, double ADistance = -1.0D,
             double ACoreDistance = -1.0D, int APerimeterState = -1)
         {
-            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
-            if (ABSubDevice != null)
+            var LSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            if (LSubDevice != null)
             {
                 if(AMsgID == 3 || AMsgID == 4 || AMsgID == 6)
-                    (((ABSubDevice as IBSubDeviceExtendedState).PersistentState) as
+                    (((LSubDevice as IBSubDeviceExtendedState).PersistentState) as
                         TelnoLio.Bastion.IKDv2.IBSpecificParams).WriteBool("IsArmed", (AMsgID == 6 || AMsgID == 3));
 
                 // A perimeter event with a distance also records a new perimeter state holding the
                 // core distance, and attaches that state to the message.
-                if (ABSubDevice.DevType == TBastionDevTypes.tpPart && AMsgID >= 0 && ADistance > -1.0D)
+                if (LSubDevice.DevType == TBastionDevTypes.tpPart && AMsgID >= 0 && ADistance > -1.0D)
                 {
-                    var state = (ABSubDevice as IBSubDeviceExtendedState).GetParamsForState() as
+                    var state = (LSubDevice as IBSubDeviceExtendedState).GetParamsForState() as
                         TelnoLio.Bastion.IKDv2.IBSpecificParams;
                     state.WriteDouble("distance", ACoreDistance);
-                    var PerimeterState = (ABSubDevice as IBSubDeviceExtendedState).AddStateWithParams(
+                    var PerimeterState = (LSubDevice as IBSubDeviceExtendedState).AddStateWithParams(
                         APerimeterState, DateTime.Now, state);
                     SendMessageOnCore(ADevSDN, AMsgID, ADateTime, ADistance, PerimeterState);
                 }
@@ -380,17 +380,17 @@ namespace PunktirSDrv
 
         public void OnState(int ADevSDN, int AState)
         {
-            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            var LSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
             // Negative states are treated as "no state" and are not applied.
-            if (ABSubDevice != null && AState >= 0)
-                ABSubDevice.State = AState;
+            if (LSubDevice != null && AState >= 0)
+                LSubDevice.State = AState;
         }
 
         public void ClearPerimeterState(int ADevSDN)
         {
-            var ABSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
-            if (ABSubDevice != null)
-                (ABSubDevice as IBSubDeviceExtendedState).ClearState();
+            var LSubDevice = OwnerClass.Core.DeviceManager.GetSubDeviceBySdn(ADevSDN);
+            if (LSubDevice != null)
+                (LSubDevice as IBSubDeviceExtendedState).ClearState();
         }
 
         private void SendMessageOnCore(int ASDN, int AMsgID, DateTime ADateTime, double ADistance = -1.0D,
