@@ -66,10 +66,10 @@ namespace PunktirSProt
 			TPerimeter Perimeter = GetPerimeterBySensorSDN(ADevSDN, out Sensor);
 			if (Perimeter != null && Sensor != null)
 			{
-				double ACoreDistance;
+				double CoreDistance;
 				// Both distances are worked out before the message id is chosen, so every event
 				// for this sensor carries them.
-				double Distance = Perimeter.GetSensorDistance(ADevSDN, out ACoreDistance);
+				double Distance = Perimeter.GetSensorDistance(ADevSDN, out CoreDistance);
 				// With no message id given, one is derived from the state; a state with no mapping
 				// leaves -1, so only OnState is raised.
 				if (AMsgID == -1)
@@ -102,20 +102,20 @@ namespace PunktirSProt
 						if (AMsgID == 6 || AMsgID == 7 || AMsgID == 8 || AMsgID == 9 ||
 						    AMsgID == 31 || AMsgID == 32)
 						{
-							FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, ACoreDistance, AState);
+							FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, CoreDistance, AState);
 						}
 						else if (AMsgID == 3)
 						{
 							// A return to normal always raises event 12 for the sensor; id 3 for
 							// the whole perimeter follows only if no other sensor is off normal.
-							FEvents.OnEvent(Perimeter.SDN, 12, ADateTime, Distance, ACoreDistance, AState);
+							FEvents.OnEvent(Perimeter.SDN, 12, ADateTime, Distance, CoreDistance, AState);
 							if (IsAllPerimeterNormal(Perimeter, ADevSDN))
-								FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, ACoreDistance, AState);
+								FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, CoreDistance, AState);
 						}
 					}
 					else
 					if (IsAllPerimeterNormal(Perimeter, ADevSDN))
-						FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, ACoreDistance, AState);
+						FEvents.OnEvent(Perimeter.SDN, AMsgID, ADateTime, Distance, CoreDistance, AState);
 				}
 				// OnState is raised even when no event was sent, but only if the sensor belongs to
 				// some perimeter.
