@@ -41,7 +41,7 @@ namespace BastionCommonConst
                             var lNumber = files.Length;
                             string lNewName;
                             do
-                                lNewName = $"{Path.GetDirectoryName(AFilename)}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}{$"_{lNumber++:00000000}"}{Path.GetExtension(AFilename)}";
+                                lNewName = $"{dirname}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(AFilename)}_{lNumber++:00000000}{Path.GetExtension(AFilename)}";
                             while (File.Exists(lNewName));
                             File.Move(AFilename, lNewName);
                         }
